@@ -1,0 +1,9 @@
+namespace DrivePortNet
+{
+    /// <summary>
+    /// Has no members; the process starts in Program.Main.
+    /// </summary>
+    public class WebAppHostProgram
+    {
+    }
+}

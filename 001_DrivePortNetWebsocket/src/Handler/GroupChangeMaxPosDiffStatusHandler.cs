@@ -1,0 +1,44 @@
+using DrivePortNetService.Services;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Linq;
+
+namespace DrivePortNet.Websocket.Handler
+{
+    public class GroupChangeMaxPosDiffStatusHandler : WebSocketEventHandlerBase
+    {
+
+        private readonly DrivePortService _drivePortService;
+        private readonly ILogger<GroupChangeMaxPosDiffStatusHandler> _logger;
+
+        protected override bool MasterAccessRequired
+        {
+            get { return true; }
+        }
+
+        protected override bool SendAnswerToAll
+        {
+            get { return true; }
+        }
+
+        public GroupChangeMaxPosDiffStatusHandler(DrivePortService drivePortService, DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<GroupChangeMaxPosDiffStatusHandler> logger) : base(drivePortMasterAccessManager, logger)
+        {
+            _drivePortService = drivePortService;
+            _logger = logger;
+        }
+
+        public override object CreateAnswer(JObject data, string sender)
+        {
+            var group = _drivePortService.Groups.First(g => g.Id == Guid.Parse(data.Value<string>("gid")));
+            group.MaximumPositionDiffEnabled = data.Value<bool>("status");
+
+            return new
+            {
+                @event = "group-change-maxposdiffstatus",
+                gid = group.Id.ToString(),
+                status = group.MaximumPositionDiffEnabled,
+            };
+        }
+    }
+}

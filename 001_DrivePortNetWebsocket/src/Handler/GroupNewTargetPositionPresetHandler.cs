@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using DrivePortNetModel;
+using DrivePortNetService.Services;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+
+namespace DrivePortNet.Websocket.Handler
+{
+    /// <summary>
+    /// Saves the current chain length of every drive in a group as a named preset on that group.
+    /// </summary>
+    public class GroupNewTargetPositionPresetHandler : WebSocketEventHandlerBase
+    {
+        private readonly DrivePortService _drivePortService;
+        private readonly SystemStateService _systemStateService;
+        private readonly DrivePortWsHandler _drivePortWsHandler;
+        private readonly ILogger<GlobalsHandler> _logger;
+
+        protected override bool MasterAccessRequired => true;
+        protected override bool SendAnswerToAll => true;
+
+        public GroupNewTargetPositionPresetHandler(DrivePortService drivePortService,
+            SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler,
+            DrivePortMasterAccessManager drivePortMasterAccessManager,
+            ILogger<GlobalsHandler> logger) : base(drivePortMasterAccessManager, logger)
+        {
+            _drivePortService = drivePortService;
+            _systemStateService = systemStateService;
+            _drivePortWsHandler = drivePortWsHandler;
+            _logger = logger;
+        }
+
+        public override object CreateAnswer(JObject data, string sender)
+        {
+            // The name is not checked against existing presets. A duplicate makes the later Single
+            // lookup in the set and reset handlers throw for that name.
+            var presetName = data.Value<string>("presetName");
+            // Guid.Parse throws on a missing or malformed "gid" before anything is changed.
+            var groupId = Guid.Parse(data.Value<string>("gid"));
+            var newPreset = new TargetPositionGroupPreset
+            {
+                Name = presetName,
+                GroupId = groupId,
+                Targets = _drivePortService.DrivePorts.Where(d => d.GroupId == groupId).Select(d =>
+                    new TargetPositionPreset
+                    {
+                        DrivePortId = d.Id,
+                        TargetPosition = d.State.LengthSensorEnabled
+                            ? d.State.ChainLengthSensorBased
+                            : d.State.ChainLengthTimeBased
+                    }).ToList()
+            };
+            // Single throws if the id matches no group. The preset is built first but is only
+            // stored after this lookup succeeds.
+            var group = _drivePortService.Groups.Single(g => g.Id == groupId);
+            group.TargetPositionPresets.Add(newPreset);
+            // The whole preset list goes to all clients so they can replace their copy.
+            return group.TargetPositionPresets;
+        }
+    }
+}

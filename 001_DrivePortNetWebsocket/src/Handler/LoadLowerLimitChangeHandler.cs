@@ -1,0 +1,41 @@
+using System.Linq;
+using DrivePortNetModel;
+using DrivePortNetService.Services;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+
+namespace DrivePortNet.Websocket.Handler
+{
+    /// <summary>
+    /// Sets the lower load limit of one drive, found by its AlternativeUid.
+    /// </summary>
+    public class LoadLowerLimitChangeHandler : WebSocketEventHandlerBase
+    {
+        private readonly DrivePortService _drivePortService;
+        private readonly DrivePortConfigUpdater _drivePortConfigUpdater;
+        private readonly ILogger<LoadLowerLimitChangeHandler> _logger;
+
+        protected override bool MasterAccessRequired => true;
+        protected override bool SendAnswerToAll => true;
+
+        public LoadLowerLimitChangeHandler(DrivePortService drivePortService,
+            DrivePortConfigUpdater drivePortConfigUpdater,
+            DrivePortMasterAccessManager drivePortMasterAccessManager,
+            ILogger<LoadLowerLimitChangeHandler> logger) : base(drivePortMasterAccessManager, logger)
+        {
+            _drivePortService = drivePortService;
+            _drivePortConfigUpdater = drivePortConfigUpdater;
+            _logger = logger;
+        }
+
+        public override object CreateAnswer(JObject data, string sender)
+        {
+            // First throws when no drive has that id. If several share it, only the first is
+            // changed.
+            var drivePort = _drivePortService.DrivePorts.First(d => d.Id.AlternativeUid == data.Value<string>("id"));
+            // An absent "limit" gives 0. No check here relates it to the upper limit.
+            _drivePortConfigUpdater.LoadLowerLimit(drivePort, data.Value<int>("limit"));
+            return new { };
+        }
+    }
+}

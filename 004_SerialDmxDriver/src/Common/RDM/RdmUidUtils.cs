@@ -1,0 +1,69 @@
+namespace SerialDmxDriver.Common.RDM
+{
+    /// <summary>
+    /// Range helpers for binary-search discovery over the 48-bit UID space.
+    /// </summary>
+    public class RdmUidUtils
+    {
+        /// <summary>
+        /// Highest and lowest possible UIDs. The full range runs between them.
+        /// </summary>
+        public static readonly RdmUid BroadcastAllDevicesId = RdmUid.FromString("FFFF:FFFFFFFF");
+        public static readonly RdmUid NullId = RdmUid.FromString("0000:00000000");
+
+        /// <summary>
+        /// Returns a tuple covering all UID's from NULL up to BROADCAST_ALL
+        /// </summary>
+        /// <returns></returns>
+        public static RdmUidTuple GetFullRangeTuple()
+        {
+            return new RdmUidTuple
+            {
+                LowUid = NullId,
+                HighUid = BroadcastAllDevicesId
+            };
+        }
+
+        /// <summary>
+        /// The lower half includes the middle value. For example, 0..9 splits into 0..4.
+        /// </summary>
+        public static RdmUidTuple GetLowerHalf(RdmUidTuple tuple)
+        {
+            long lo = tuple.LowUid.GetLong();
+            long hi = tuple.HighUid.GetLong();
+            long nLo = lo;
+            long nHi = GetMiddle(lo, hi);
+            return new RdmUidTuple
+            {
+                LowUid = RdmUid.FromLong(nLo),
+                HighUid = RdmUid.FromLong(nHi)
+            };
+        }
+
+        /// <summary>
+        /// Starts just past the middle so the two halves never overlap. For example, 0..9 gives
+        /// 5..9.
+        /// </summary>
+        public static RdmUidTuple GetUpperHalf(RdmUidTuple tuple)
+        {
+            long lo = tuple.LowUid.GetLong();
+            long hi = tuple.HighUid.GetLong();
+            long nLo = GetMiddle(lo, hi) + 1;
+            long nHi = hi;
+            return new RdmUidTuple
+            {
+                LowUid = RdmUid.FromLong(nLo),
+                HighUid = RdmUid.FromLong(nHi)
+            };
+        }
+
+        /// <summary>
+        /// Rounds down. Subtracting first keeps the intermediate value no larger than hi.
+        /// </summary>
+        private static long GetMiddle(long lo, long hi)
+        {
+            return ((hi - lo) / 2) + lo;
+        }
+
+    }
+}

@@ -1,0 +1,30 @@
+namespace SerialDmxDriver.Common.RDMDefines
+{
+    /// <summary>
+    /// Decimal scale prefix applied to sensor values.
+    /// </summary>
+    public enum PrefixDefines
+    {
+        PREFIX_NONE = 0x00,
+        PREFIX_DECI = 0x01,
+        PREFIX_CENTI = 0x02,
+        PREFIX_MILLI = 0x03,
+        PREFIX_MICRO = 0x04,
+        PREFIX_NANO = 0x05,
+        PREFIX_PICO = 0x06,
+        PREFIX_FEMPTO = 0x07,
+        PREFIX_ATTO = 0x08,
+        PREFIX_ZEPTO = 0x09,
+        PREFIX_YOCTO = 0x0A,
+        PREFIX_DECA = 0x0B,
+        PREFIX_HECTO = 0x0C,
+        PREFIX_KILO = 0x0D,
+        PREFIX_MEGA = 0x0E,
+        PREFIX_GIGA = 0x0F,
+        PREFIX_TERRA = 0x10,
+        PREFIX_PETA = 0x11,
+        PREFIX_EXA = 0x12,
+        PREFIX_ZETTA = 0x12,
+        PREFIX_YOTTA = 0x13
+    }
+}
