@@ -42,7 +42,20 @@ namespace DrivePortNet.Websocket
         private void SendPeriodicData()
         {
             // Built once per tick and serialized separately for each client.
-            var data = new
+            var data = CreateFullData();
+
+            // Sends to one client at a time and blocks on each, so a tick lasts as long as all
+            // sends together.
+            _periodicDataClients.ForEach(pdc => _drivePortWsHandler.SendMessageAsync(pdc, data).Wait());
+        }
+
+        /// <summary>
+        /// The full snapshot of system state, drive ports and groups, as the periodic push and a
+        /// requestFullData answer send it.
+        /// </summary>
+        public object CreateFullData()
+        {
+            return new
             {
                 systemState = new
                 {
@@ -87,10 +100,6 @@ namespace DrivePortNet.Websocket
                     maximumPositionDiffEnabled = g.MaximumPositionDiffEnabled
                 })
             };
-
-            // Sends to one client at a time and blocks on each, so a tick lasts as long as all
-            // sends together.
-            _periodicDataClients.ForEach(pdc => _drivePortWsHandler.SendMessageAsync(pdc, data).Wait());
         }
 
 

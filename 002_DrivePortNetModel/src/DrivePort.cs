@@ -51,7 +51,7 @@ namespace DrivePortNetModel
         /// <summary>
         /// Gets or sets the received status package of the DrivePort.
         /// </summary>
-        public DrivePortMsData State { get; internal set; }
+        public DrivePortMsData State { get; set; }
         
         /// <summary>
         /// Gets a list of errors that have occurred for the DrivePort.

@@ -64,7 +64,7 @@ namespace DrivePortNet.Websocket.Handler
                 var drivePort = _drivePortService.DrivePorts.Single(d => d.Id.Id == t.DrivePortId.Id);
                 // The drive is stopped first so it is not moving while its target and chain length
                 // are rewritten.
-                _drivePortService.UpdateDrivePortDirection(drivePort, DrivePortDirection.STOP);
+                _drivePortService.UpdateDrivePortDirection(drivePort, DrivePortDirection.HALT);
                 _drivePortService.UpdateDrivePortTargetposition(drivePort, t.TargetPosition);
                 // With the sensor on and "ApplyDrivePortSensorBasedPositionFix" set, the value
                 // written is doubled. For example, a target of 150 is written as a chain length of

@@ -52,12 +52,12 @@ namespace DrivePortNet.Websocket.Handler
             preset.Targets.ForEach(t =>
             {
                 var drivePort = _drivePortService.DrivePorts.Single(d => d.Id.Id == t.DrivePortId.Id);
-                // The target is set before the direction switches to LENGTH_BASED. The drive then
+                // The target is set before the direction switches to TARGET. The drive then
                 // starts toward the new value rather than an old one.
                 _drivePortService.UpdateDrivePortTargetposition(drivePort, t.TargetPosition);
                 // Unlike the reset handler, the target is not doubled for sensor drives. The
                 // preset already holds the sensor-based length.
-                _drivePortService.UpdateDrivePortDirection(drivePort, DrivePortDirection.LENGTH_BASED);
+                _drivePortService.UpdateDrivePortDirection(drivePort, DrivePortDirection.TARGET);
             });
             return new { };
         }

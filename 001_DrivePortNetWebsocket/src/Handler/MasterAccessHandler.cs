@@ -50,6 +50,7 @@ namespace DrivePortNet.Websocket.Handler
                 }
                 else
                 {
+                    _drivePortMasterAccessManager.MasterCandidate = sender;
                     webSocketHandler.SendMessageAsync(
                         _drivePortMasterAccessManager.MasterSession,
                         JsonConvert.SerializeObject(JObject.FromObject(new { masterAccessRequested = new { } })))

@@ -23,7 +23,7 @@ namespace DrivePortNet.Websocket.Handler
         public override object CreateAnswer(JObject data, string sender)
         {
             var items = _drivePortProjectService.ListAvailableProjects()
-                .Select(p => new { fileName = p.FileName, projectName = p.ProjectName, creationDate = p.CreationDate })
+                .Select(p => new { fileName = p.FileName, projectName = p.ProjectName, creationDate = p.LastWriteTime })
                 .ToList();
             return new { projectListAvailable = new { projects = items } };
         }

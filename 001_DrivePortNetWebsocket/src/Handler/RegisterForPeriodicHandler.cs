@@ -1,4 +1,3 @@
-using DrivePortNet.PeriodicData;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 

@@ -33,7 +33,7 @@ namespace DrivePortNetService.BackgroundServices
             _configuration = configuration;
             _logger = logger;
             // Set here so the first ExecuteAsync pass starts with initialization.
-            _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.Initialized;
+            _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.UNINITIALIZED;
         }
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
@@ -49,12 +49,12 @@ namespace DrivePortNetService.BackgroundServices
                 {
                     switch (_systemStateService.HwCommunicationWorkerState)
                     {
-                        case HwCommunicationWorkerState.Initialized:
+                        case HwCommunicationWorkerState.UNINITIALIZED:
                             try
                             {
                                 _logger.LogInformation($"State is: {_systemStateService.HwCommunicationWorkerState} - initializing");
                                 Initialize();
-                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.Normal;
+                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.STARTED;
                                 // Gives the hardware a second before the first poll.
                                 await Task.Delay(1000, stoppingToken);
                             }
@@ -64,11 +64,11 @@ namespace DrivePortNetService.BackgroundServices
                                 // Closes the widget after a failed init so the next attempt starts
                                 // from a closed port.
                                 Shutdown();
-                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.Error;
+                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.ERROR_WIDGET_CONNECTION;
                             }
 
                             break;
-                        case HwCommunicationWorkerState.Normal:
+                        case HwCommunicationWorkerState.STARTED:
                             try
                             {
                                 // Runs without any delay, so loop speed depends on the widget's
@@ -81,17 +81,17 @@ namespace DrivePortNetService.BackgroundServices
                                 // Any failure in normal operation drops to Error, which
                                 // re-initializes the hardware on the next pass.
                                 Shutdown();
-                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.Error;
+                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.ERROR_WIDGET_CONNECTION;
                             }
                             break;
-                        case HwCommunicationWorkerState.Error:
+                        case HwCommunicationWorkerState.ERROR_WIDGET_CONNECTION:
                             try
                             {
                                 _logger.LogInformation($"State is: {_systemStateService.HwCommunicationWorkerState} - initializing");
                                 // Unlike the Initialized case, there is no delay after a
                                 // successful recovery.
                                 Initialize();
-                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.Normal;
+                                _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.STARTED;
                             }
                             catch (Exception e)
                             {
@@ -139,7 +139,7 @@ namespace DrivePortNetService.BackgroundServices
                 // With no device to poll, the pass still sends the DMX frame.
                 if (controlledDrivePort != null)
                 {
-                    var rdmAnswer = _hwComm.RdmGet(controlledDrivePort.Id, (int) DrivePortParameterId.MsData, null);
+                    var rdmAnswer = _hwComm.RdmGet(controlledDrivePort.Id, (int) DrivePortParameterId.MS_DRIVE_PORT_DATA, null);
                     var data = new DrivePortMsData(rdmAnswer.ParameterData);
                     _drivePortService.UpdateDrivePortState(controlledDrivePort, data);
                 }

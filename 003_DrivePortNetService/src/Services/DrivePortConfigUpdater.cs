@@ -26,7 +26,7 @@ namespace DrivePortNetService.Services
         /// </summary>
         private void CheckResult(RdmResponse response)
         {
-            if (!ResponseType.ACK.ToString().Equals(response.ResponseType)) {
+            if (!ResponseType.RESPONSE_TYPE_ACK.ToString().Equals(response.ResponseType)) {
                 throw new Exception($"RDM Response not valid: {response.ResponseType}");
             }
         }
@@ -37,7 +37,7 @@ namespace DrivePortNetService.Services
         /// </summary>
         private void RequestNewState(DrivePort dp)
         {
-            var response = _hwCommunicatorService.RdmGet(dp.Id, DrivePortParameterId.PARAMETERS_GLOBAL.ToInt(), new byte[0]);
+            var response = _hwCommunicatorService.RdmGet(dp.Id, DrivePortParameterId.MS_DRIVE_PORT_DATA.ToInt(), new byte[0]);
             CheckResult(response);
             var ms = new DrivePortMsData(response.ParameterData);
             dp.State = ms;
@@ -76,7 +76,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(state ? 1 : 0, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_PHASE_CORRECTION_ENABLE.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_AUTO_PHASE_CORRECTION.ToInt(), message);
             CheckResult(response);
         }
 
@@ -88,7 +88,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(length, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CMD_CHAIN_LENGTH.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LENGTH.ToInt(), message);
             CheckResult(response);
         }
 
@@ -98,7 +98,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(limit, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_CHAIN_LENGTH_LOWER_LIMIT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LENGTH_LOWER_LIMIT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -108,7 +108,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(limit, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_CHAIN_LENGTH_UPPER_LIMIT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LENGTH_UPPER_LIMIT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -119,7 +119,7 @@ namespace DrivePortNetService.Services
             }
             // Sent as a single byte, so lengths above 255 wrap.
             var message = ToByteArray(length, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_CHAIN_LINK_LENGTH.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LINK_LENGTH.ToInt(), message);
             CheckResult(response);
         }
 
@@ -133,7 +133,7 @@ namespace DrivePortNetService.Services
             }
             // Sent as 16 bits even though only 0 or 510 are written.
             var message = ToByteArray(d, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.PARAMETER_DMX512_GROUP_MOVEMENT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_DMX_GROUP_MOVEMENT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -145,7 +145,7 @@ namespace DrivePortNetService.Services
             }
             // Sent as a 16-bit value, unlike the other boolean settings, which use one byte.
             var message = ToByteArray(d, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.PARAMETER_DMX512_CONSENT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_DMX_CONSENT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -187,7 +187,7 @@ namespace DrivePortNetService.Services
             }
             var d = state ? 1 : 0;
             var message = ToByteArray(d, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_RANGE_MONITORING_LENGTH.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LENGTH_MONITORING.ToInt(), message);
             CheckResult(response);
         }
 
@@ -198,7 +198,7 @@ namespace DrivePortNetService.Services
             }
             var d = state ? 1 : 0;
             var message = ToByteArray(d, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_LENGTH_SENSOR_ENABLE.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_LENGTH_MODE.ToInt(), message);
             CheckResult(response);
         }
 
@@ -209,7 +209,7 @@ namespace DrivePortNetService.Services
             }
             var d = state ? 1 : 0;
             var message = ToByteArray(d, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_RANGE_MONITORING_LOAD.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_LOAD_MONITORING.ToInt(), message);
             CheckResult(response);
         }
 
@@ -220,7 +220,7 @@ namespace DrivePortNetService.Services
             }
             // The enum's integer value is sent as one byte.
             var message = ToByteArray(loadSensorMode.ToInt(), 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURAITON_LOAD_SENSOR_MODE.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_LOAD_MODE.ToInt(), message);
             CheckResult(response);
         }
 
@@ -231,7 +231,7 @@ namespace DrivePortNetService.Services
             }
             var d = state ? 1 : 0;
             var message = ToByteArray(d, 8);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.STATUS_INVERT_MOVEMENT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_MOVEMENT_INVERT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -241,7 +241,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(limit, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_LOAD_LOWER_LIMIT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_LOAD_LOWER_LIMIT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -251,7 +251,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(limit, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_LOAD_UPPER_LIMIT.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_LOAD_UPPER_LIMIT.ToInt(), message);
             CheckResult(response);
         }
 
@@ -261,7 +261,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(value, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_MOTOR_VELOCITY_DOWN.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_VELOCITY_DOWN.ToInt(), message);
             CheckResult(response);
         }
 
@@ -271,7 +271,7 @@ namespace DrivePortNetService.Services
                 return;
             }
             var message = ToByteArray(value, 16);
-            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.CONFIGURATION_MOTOR_VELOCITY_UP.ToInt(), message);
+            var response = _hwCommunicatorService.RdmSet(dp.Id, DrivePortParameterId.MS_CHAIN_VELOCITY_UP.ToInt(), message);
             CheckResult(response);
         }
 

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using SerialDmxDriver.Common;
+using RDMDefines = SerialDmxDriver.Common.RDMDefines;
 using Tools;
 
 namespace DrivePortNetService.Services
@@ -91,11 +92,11 @@ namespace DrivePortNetService.Services
                     .ForEach(newid =>
                     {
                         var labelData =
-                            _hwCommunicatorService.RdmGet(newid, RDMDefines.ParameterId.DeviceLabel.ToInt(), null);
+                            _hwCommunicatorService.RdmGet(newid, RDMDefines.ParameterId.DEVICE_LABEL.ToInt(), null);
                         var dpLabel = labelData.ParameterData.ToAsciiString();
 
                         var stateData =
-                            _hwCommunicatorService.RdmGet(newid, DrivePortParameterId.Status.ToInt(), null);
+                            _hwCommunicatorService.RdmGet(newid, DrivePortParameterId.MS_DRIVE_PORT_DATA.ToInt(), null);
                         var state = new DrivePortMsData(stateData.ParameterData);
 
                         _drivePorts.Add(new DrivePort
@@ -103,7 +104,7 @@ namespace DrivePortNetService.Services
                             Id = newid,
                             Label = dpLabel,
                             GroupId = Guid.Empty,
-                            SelectedDirection = DrivePortDirection.stop,
+                            SelectedDirection = DrivePortDirection.HALT,
                             State = state
                         });
                     });
@@ -234,11 +235,11 @@ namespace DrivePortNetService.Services
 
                 if (IsDrivePortHealthy(drivePort))
                 {
-                    if (drivePort.SelectedDirection == DrivePortDirection.TargetPosition)
+                    if (drivePort.SelectedDirection == DrivePortDirection.TARGET)
                     {
                         if (!drivePort.TargetPosition.HasValue)
                         {
-                            dmxFragment = DrivePortDirection.stop.DmxFragment();
+                            dmxFragment = DrivePortDirection.HALT.DmxFragment();
                         }
                         else
                         {
@@ -256,10 +257,10 @@ namespace DrivePortNetService.Services
                             // A positive distance means the target is larger than the current
                             // position, which maps to retract; a negative distance maps to extend.
                             DrivePortDirection ndir = targetPositionReached
-                                ? DrivePortDirection.stop
+                                ? DrivePortDirection.HALT
                                 : distance > 0
-                                    ? DrivePortDirection.retract
-                                    : DrivePortDirection.extend;
+                                    ? DrivePortDirection.UP
+                                    : DrivePortDirection.DOWN;
 
                             // Debounce logic
                             if (drivePort.TargetPositionLastDirectionTransitionDate.HasValue && 
@@ -280,7 +281,7 @@ namespace DrivePortNetService.Services
                                     if ((DateTime.Now - drivePort.TargetPositionLastDirectionTransitionDate.Value).TotalMilliseconds < _targetPositionTransitionDebounceLimitMs)
                                     {
                                         // Override the new direction with stop
-                                        ndir = DrivePortDirection.stop;
+                                        ndir = DrivePortDirection.HALT;
                                     }
                                     else
                                     {
@@ -307,7 +308,7 @@ namespace DrivePortNetService.Services
                 }
                 else
                 {
-                    dmxFragment = DrivePortDirection.stop.DmxFragment();
+                    dmxFragment = DrivePortDirection.HALT.DmxFragment();
                 }
 
                 // DMX start addresses are 1-based and the buffer is 0-based, so address 1 writes
@@ -398,7 +399,7 @@ namespace DrivePortNetService.Services
         {
             lock (_serviceLock)
             {
-                return !drivePort.Errors.Any(dpe => dpe.ErrorType.Equals(DrivePortErrorType.DriveportNotConnected));
+                return !drivePort.Errors.Any(dpe => dpe.ErrorType.Equals(DrivePortErrorType.ERROR_NOT_RESPONDING));
             }
         }
 
@@ -413,11 +414,11 @@ namespace DrivePortNetService.Services
                 
                 if (isConnected)
                 {
-                    ResolveDrivePortError(drivePort, DrivePortErrorType.DriveportNotConnected);
+                    ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_NOT_RESPONDING);
                 }
                 else
                 {
-                    ReportDrivePortError(drivePort, DrivePortErrorType.DriveportNotConnected);
+                    ReportDrivePortError(drivePort, DrivePortErrorType.ERROR_NOT_RESPONDING);
                 }
 
                 UpdateGroupState(drivePort.GroupId);
@@ -429,7 +430,7 @@ namespace DrivePortNetService.Services
             lock (_serviceLock)
             {
                 drivePort.SelectedDirection = newDirection;
-                if (newDirection == DrivePortDirection.TargetPosition)
+                if (newDirection == DrivePortDirection.TARGET)
                 {
                     // fresh start required
                     drivePort.TargetPositionLastDirectionTransitionDirection = null;
@@ -482,7 +483,7 @@ namespace DrivePortNetService.Services
                 {
                     // Receiving a status update means the unit has answered, so any not-connected
                     // error is cleared.
-                    ResolveDrivePortError(drivePort, DrivePortErrorType.DriveportNotConnected);
+                    ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_NOT_RESPONDING);
                 }
 
                 // Load history is capped at 200 samples. The oldest entries are removed first, so
@@ -504,7 +505,7 @@ namespace DrivePortNetService.Services
                         // request resync
                         byte resyncValue = (byte)_systemStateService.EmergencyModeSecondsLeft;
                         _logger.LogWarning($"Retract time <=> emergency mode time require resync. Set retract time to {resyncValue}");
-                        var resyncResponse = _hwCommunicatorService.RdmSet(drivePort.Id, DrivePortParameterId.RetractTime.ToInt(), new byte[] { resyncValue });
+                        var resyncResponse = _hwCommunicatorService.RdmSet(drivePort.Id, DrivePortParameterId.MS_RETRACT.ToInt(), new byte[] { resyncValue });
 
                         if (resyncResponse.ResponseType != "RESPONSE_TYPE_ACK")
                         {
@@ -518,19 +519,19 @@ namespace DrivePortNetService.Services
                 // and the group refresh below.
                 switch (drivePort.State.StatusRangeMonitoringLength)
                 {
-                    case StatusRangeMonitoringLength.Valid:
-                        ResolveDrivePortError(drivePort, DrivePortErrorType.SensorLengthGreaterMaximumValue);
-                        ResolveDrivePortError(drivePort, DrivePortErrorType.SensorLengthLessMinimumValue);
+                    case StatusRangeMonitoringLength.OK:
+                        ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_POSITION_HIGH);
+                        ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_POSITION_LOW);
                         break;
-                    case StatusRangeMonitoringLength.GreaterMaximumValue:
-                        ReportDrivePortError(drivePort, DrivePortErrorType.SensorLengthGreaterMaximumValue);
+                    case StatusRangeMonitoringLength.EXCEEDED_UPPER_SOFTWARE_LIMIT:
+                        ReportDrivePortError(drivePort, DrivePortErrorType.ERROR_POSITION_HIGH);
                         break;
-                    case StatusRangeMonitoringLength.LessMinimumValue:
-                        ReportDrivePortError(drivePort, DrivePortErrorType.SensorLengthLessMinimumValue);
+                    case StatusRangeMonitoringLength.EXCEEDED_LOWER_SOFTWARE_LIMIT:
+                        ReportDrivePortError(drivePort, DrivePortErrorType.ERROR_POSITION_LOW);
                         break;
-                    case StatusRangeMonitoringLength.GreaterStop0:
+                    case StatusRangeMonitoringLength.RESERVE_EXCEEDED_LOWER_HARDWARE_LIMIT:
                         throw new ArgumentOutOfRangeException();
-                    case StatusRangeMonitoringLength.GreaterStop1:
+                    case StatusRangeMonitoringLength.RESERVE_EXCEEDED_UPPER_HARDWARE_LIMIT:
                         throw new ArgumentOutOfRangeException();
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -543,15 +544,15 @@ namespace DrivePortNetService.Services
                 {
                     switch (drivePort.State.StatusRangeMonitoringLoad)
                     {
-                        case StatusRangeMonitoringLoad.Valid:
-                            ResolveDrivePortError(drivePort, DrivePortErrorType.LoadSensorTensionReached);
-                            ResolveDrivePortError(drivePort, DrivePortErrorType.LoadSensorCompressionReached);
+                        case StatusRangeMonitoringLoad.OK:
+                            ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_OVERLOAD);
+                            ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_UNDERLOAD);
                             break;
-                        case StatusRangeMonitoringLoad.Tension:
-                            ReportDrivePortError(drivePort, DrivePortErrorType.LoadSensorTensionReached);
+                        case StatusRangeMonitoringLoad.EXCEEDED_UPPER_LIMIT:
+                            ReportDrivePortError(drivePort, DrivePortErrorType.ERROR_OVERLOAD);
                             break;
-                        case StatusRangeMonitoringLoad.Compression:
-                            ReportDrivePortError(drivePort, DrivePortErrorType.LoadSensorCompressionReached);
+                        case StatusRangeMonitoringLoad.EXCEEDED_LOWER_LIMIT:
+                            ReportDrivePortError(drivePort, DrivePortErrorType.ERROR_UNDERLOAD);
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -559,19 +560,19 @@ namespace DrivePortNetService.Services
                 }
                 else
                 {
-                    ResolveDrivePortError(drivePort, DrivePortErrorType.LoadSensorTensionReached);
-                    ResolveDrivePortError(drivePort, DrivePortErrorType.LoadSensorCompressionReached);
+                    ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_OVERLOAD);
+                    ResolveDrivePortError(drivePort, DrivePortErrorType.ERROR_UNDERLOAD);
                 }
 
-                HandleDrivePortErrorState(drivePort, drivePort.State.L1ZcError, DrivePortErrorType.L1ZcError);
-                HandleDrivePortErrorState(drivePort, drivePort.State.L2ZcError, DrivePortErrorType.L2ZcError);
-                HandleDrivePortErrorState(drivePort, drivePort.State.L3ZcError, DrivePortErrorType.L3ZcError);
+                HandleDrivePortErrorState(drivePort, drivePort.State.L1ZcError, DrivePortErrorType.ERROR_PHASE_L1);
+                HandleDrivePortErrorState(drivePort, drivePort.State.L2ZcError, DrivePortErrorType.ERROR_PHASE_L2);
+                HandleDrivePortErrorState(drivePort, drivePort.State.L3ZcError, DrivePortErrorType.ERROR_PHASE_L3);
                 HandleDrivePortErrorState(drivePort, drivePort.State.MotorPowerUnitError,
-                    DrivePortErrorType.MotorPowerUnitError);
+                    DrivePortErrorType.ERROR_POWER_UNIT);
                 HandleDrivePortErrorState(drivePort, drivePort.State.StatusLoadSensorError,
-                    DrivePortErrorType.LoadSensorOutOfRange);
+                    DrivePortErrorType.ERROR_LOAD_SENSOR);
                 HandleDrivePortErrorState(drivePort, drivePort.State.StatusLengthSensorError,
-                    DrivePortErrorType.LengthSensorOutOfRange);
+                    DrivePortErrorType.ERROR_LENGTH_SENSOR);
                 UpdateGroupState(drivePort.GroupId);
             }
         }
@@ -605,7 +606,7 @@ namespace DrivePortNetService.Services
                 // reported.
                 if (dps.Any(d => !IsDrivePortHealthy(d)))
                 {
-                    ReportGroupError(ref errors, GroupError.GroupMembersInternalError);
+                    ReportGroupError(ref errors, GroupError.GROUP_MEMBER_UNHEALTHY);
                 }
 
                 // When the group does not allow independent movement, all members must have the
@@ -620,13 +621,13 @@ namespace DrivePortNetService.Services
 
                     if (dpStopCount > 1)
                     {
-                        ReportGroupError(ref errors, GroupError.NonSimultaneousMovement);
+                        ReportGroupError(ref errors, GroupError.NON_SIMULTANEOUS_MOVEMENT);
                     }
 
                     // Units that are all moving to a target position may reach their targets at
                     // different times. Their actual motor movement is therefore not compared, only
                     // their selected directions.
-                    bool groupConfiguredForTargetPosition = dps.All(d => d.SelectedDirection == DrivePortDirection.TargetPosition);
+                    bool groupConfiguredForTargetPosition = dps.All(d => d.SelectedDirection == DrivePortDirection.TARGET);
                     if (!groupConfiguredForTargetPosition)
                     {
                         dpStopCount = dps
@@ -636,7 +637,7 @@ namespace DrivePortNetService.Services
                     
                         if (dpStopCount > 1)
                         {
-                            ReportGroupError(ref errors, GroupError.NonSimultaneousMovement);
+                            ReportGroupError(ref errors, GroupError.NON_SIMULTANEOUS_MOVEMENT);
                         }
                     }
                 }
@@ -653,7 +654,7 @@ namespace DrivePortNetService.Services
 
                     if (maxDif > g.MaximumLoadDiff)
                     {
-                        ReportGroupError(ref errors, GroupError.MaximumLoadDiff);
+                        ReportGroupError(ref errors, GroupError.MAX_LOAD_DIFF_EXCEEDED);
                     }
                 }
 
@@ -667,7 +668,7 @@ namespace DrivePortNetService.Services
 
                     if (maxDif > g.MaximumPositionDiff)
                     {
-                        ReportGroupError(ref errors, GroupError.MaximumPositionDiff);
+                        ReportGroupError(ref errors, GroupError.MAX_POS_DIFF_EXCEEDED);
                     }
                 }
 

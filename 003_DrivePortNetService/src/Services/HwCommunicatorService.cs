@@ -80,7 +80,7 @@ namespace DrivePortNetService.Services
                  {
                      // The model description is queried for every device before the ESTA id check,
                      // because the filter evaluates this GET first.
-                     var answer = _widget.RdmGet(rdmUid, 0, ParameterId.DeviceModelDescription.ToInt(), null);
+                     var answer = _widget.RdmGet(rdmUid, 0, ParameterId.DEVICE_MODEL_DESCRIPTION.ToInt(), null);
                      // Only devices with ESTA id 1697 that report the model description
                      // "DrivePort" are kept; other devices on the line are ignored.
                      return rdmUid.EstaId == 1697L &&

@@ -25,7 +25,7 @@ namespace DrivePortNetService.Services
         /// </summary>
         public bool EmergencyModeActive => _emergencySecondsLeft > 0;
         public int EmergencyModeSecondsLeft => _emergencySecondsLeft;
-        public bool SystemState => HwCommunicationWorkerState.Equals(HwCommunicationWorkerState.Normal);
+        public bool SystemState => HwCommunicationWorkerState.Equals(HwCommunicationWorkerState.STARTED);
 
         public SystemStateService(IConfiguration configuration)
         {

@@ -8,6 +8,7 @@ using SerialDmxDriver.SPI;
 using System.IO.Ports;
 using Microsoft.Extensions.Logging;
 using SerialDmxDriver.Common.RDM;
+using RDMDefines = SerialDmxDriver.Common.RDMDefines;
 using Tools;
 using static SerialDmxDriver.DmxUsbPro.EnttecDefines;
 
@@ -441,7 +442,7 @@ namespace SerialDmxDriver.DmxUsbPro
         /// <param name="frame">Sequence of bytes representing raw DMX512 frame to be sent</param>
         public void DmxOut(byte[] frame)
         {
-            this.Send(EnttecRequestLabel.SEND_RDM_PACKET_REQUEST, frame, true); //DMX requires 0x00 equal to DMX start code preceding the frame
+            this.Send(EnttecRequestLabel.OUTPUT_ONLY_SEND_DMX_PACKET_REQUEST, frame, true); //DMX requires 0x00 equal to DMX start code preceding the frame
             // Blocking here paces frames, so the frame rate depends on sleepAfterSend plus the
             // write time.
             System.Threading.Thread.Sleep(this._sleepAfterSend); //sleep to respect DMX constant send rate

@@ -1,0 +1,37 @@
+using System.Linq;
+using DrivePortNetService.Services;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+
+namespace DrivePortNet.Websocket.Handler
+{
+    /// <summary>
+    /// Switches the automatic phase correction of one drive, found by its AlternativeUid.
+    /// </summary>
+    public class AutoMainsCorrectionChangeHandler : WebSocketEventHandlerBase
+    {
+        private readonly DrivePortService _drivePortService;
+        private readonly DrivePortConfigUpdater _drivePortConfigUpdater;
+        private readonly ILogger<AutoMainsCorrectionChangeHandler> _logger;
+
+        protected override bool MasterAccessRequired => true;
+        protected override bool SendAnswerToAll => true;
+
+        public AutoMainsCorrectionChangeHandler(DrivePortService drivePortService,
+            DrivePortConfigUpdater drivePortConfigUpdater,
+            DrivePortMasterAccessManager drivePortMasterAccessManager,
+            ILogger<AutoMainsCorrectionChangeHandler> logger) : base(drivePortMasterAccessManager, logger)
+        {
+            _drivePortService = drivePortService;
+            _drivePortConfigUpdater = drivePortConfigUpdater;
+            _logger = logger;
+        }
+
+        public override object CreateAnswer(JObject data, string sender)
+        {
+            var drivePort = _drivePortService.DrivePorts.First(d => d.Id.AlternativeUid == data.Value<string>("id"));
+            _drivePortConfigUpdater.AutoMainsCorrection(drivePort, data.Value<bool>("state"));
+            return new { };
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Linq;
+using DrivePortNetService.Services;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+
+namespace DrivePortNet.Websocket.Handler
+{
+    /// <summary>
+    /// Sets the lower chain length limit of one drive, found by its AlternativeUid.
+    /// </summary>
+    public class ChainLengthLowerLimitChangeHandler : WebSocketEventHandlerBase
+    {
+        private readonly DrivePortService _drivePortService;
+        private readonly DrivePortConfigUpdater _drivePortConfigUpdater;
+        private readonly ILogger<ChainLengthLowerLimitChangeHandler> _logger;
+
+        protected override bool MasterAccessRequired => true;
+        protected override bool SendAnswerToAll => true;
+
+        public ChainLengthLowerLimitChangeHandler(DrivePortService drivePortService,
+            DrivePortConfigUpdater drivePortConfigUpdater,
+            DrivePortMasterAccessManager drivePortMasterAccessManager,
+            ILogger<ChainLengthLowerLimitChangeHandler> logger) : base(drivePortMasterAccessManager, logger)
+        {
+            _drivePortService = drivePortService;
+            _drivePortConfigUpdater = drivePortConfigUpdater;
+            _logger = logger;
+        }
+
+        public override object CreateAnswer(JObject data, string sender)
+        {
+            var drivePort = _drivePortService.DrivePorts.First(d => d.Id.AlternativeUid == data.Value<string>("id"));
+            _drivePortConfigUpdater.ChainLengthLowerLimit(drivePort, data.Value<int>("limit"));
+            return new { };
+        }
+    }
+}
