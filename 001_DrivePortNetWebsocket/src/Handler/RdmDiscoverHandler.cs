@@ -51,7 +51,7 @@ namespace DrivePortNet.Websocket.Handler
                         chainLowerLimit = drivePort.State.ChainLengthLowerLimit,
                         chainUpperLimit = drivePort.State.ChainLengthUpperLimit,
                         motorVelocityUp = drivePort.State.MotorVelocityUp,
-                        motorVelocityDown = drivePort.State.ChainLengthUpperLimit
+                        motorVelocityDown = drivePort.State.MotorVelocityDown
                     });
 
                 if (!_drivePortService.IsDrivePortHealthy(drivePort))
