@@ -11,9 +11,11 @@ dotnet build "$here/WidgetStandIn" -o "$here/WidgetStandIn/bin/run" -nologo -v q
 rm -f /dev/ttyUSB0
 socat PTY,link=/dev/ttyUSB0,rawer EXEC:"dotnet $here/WidgetStandIn/bin/run/WidgetStandIn.dll" &
 socat_pid=$!
-trap 'kill $socat_pid 2>/dev/null; wait $socat_pid 2>/dev/null; rm -f /dev/ttyUSB0' EXIT
+trap 'kill $socat_pid 2>/dev/null; wait $socat_pid 2>/dev/null || true; rm -f /dev/ttyUSB0' EXIT
 for _ in $(seq 100); do [ -e /dev/ttyUSB0 ] && break; sleep 0.1; done
 # Held open here, so that socat keeps the line when the command closes and reopens the port.
 exec 3<>/dev/ttyUSB0
 
-unshare -m sh -c 'mount -t tmpfs tty /sys/class/tty && mkdir -p /sys/class/tty/ttyUSB0/device/tty && exec "$@"' sh "$@"
+status=0
+unshare -m sh -c 'mount -t tmpfs tty /sys/class/tty && mkdir -p /sys/class/tty/ttyUSB0/device/tty && exec "$@"' sh "$@" || status=$?
+exit $status
