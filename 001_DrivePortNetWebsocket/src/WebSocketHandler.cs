@@ -11,7 +11,7 @@ namespace DrivePortNet.Websocket
     /// </summary>
     public abstract class WebSocketHandler
     {
-        protected ConnectionManager WebSocketConnectionManager { get; set; }
+        protected ConnectionManager WebSocketConnectionManager { get; }
 
         /// <summary>
         /// A WebSocket allows one send at a time, and answers, hints and the periodic snapshot are

@@ -338,8 +338,7 @@ class DrivePortDevice : RdmDevice
         Put16(2, _dmxAddress);
         Put16(4, _settings[0x8005]);
         Put16(6, _settings[0x8003]);
-        s[8] = 0; // L1 on phase L1, L2 on L2, L3 on L3, no zero-crossing errors
-        s[9] = 1;
+        s[9] = 1; // L1 on phase L1 (0), L2 on L2, L3 on L3, no zero-crossing errors
         s[10] = 2;
         s[11] = (byte)_movement;
         s[13] = (byte)(_settings[0x8010] & 0x03);
