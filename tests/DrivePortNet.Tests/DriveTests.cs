@@ -145,6 +145,9 @@ namespace DrivePortNet.Tests
             await master.Send("drivePortUIPositionChange", new { id, x = 120, y = 45 });
             var snapshot = await master.WaitForSnapshot(s => Drive(s, id)["uiPosition"].Value<int?>("x") == 120);
             Assert.Equal((gid, 45), (Drive(snapshot, id).Value<string>("groupName"), Drive(snapshot, id)["uiPosition"].Value<int>("y")));
+            await master.Send("allDrivePorts", new { });
+            var drivePort = (await master.Receive(m => m["drivePorts"] is JArray))["drivePorts"].Single(d => d["Id"].Value<string>("AlternativeUid") == id);
+            Assert.Equal((gid, 120), (drivePort.Value<string>("GroupId"), drivePort["UIPosition"].Value<int>("X")));
         }
 
         [Fact]
