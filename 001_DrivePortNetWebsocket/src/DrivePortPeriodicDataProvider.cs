@@ -19,6 +19,7 @@ namespace DrivePortNet.Websocket
 
         private readonly List<String> _periodicDataClients;
         private readonly Timer _periodicDataTimer;
+        private readonly object _sendLock = new object();
 
         public DrivePortPeriodicDataProvider(DrivePortWsHandler drivePortWsHandler, SystemStateService systemStateService, DrivePortService drivePortService)
         {
@@ -45,8 +46,19 @@ namespace DrivePortNet.Websocket
             var data = CreateFullData();
 
             // Sends to one client at a time and blocks on each, so a tick lasts as long as all
-            // sends together.
-            _periodicDataClients.ForEach(pdc => _drivePortWsHandler.SendMessageAsync(pdc, data).Wait());
+            // sends together. A tick that comes while the one before still sends is skipped.
+            if (!System.Threading.Monitor.TryEnter(_sendLock))
+            {
+                return;
+            }
+            try
+            {
+                _periodicDataClients.ForEach(pdc => _drivePortWsHandler.SendMessageAsync(pdc, data).Wait());
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_sendLock);
+            }
         }
 
         /// <summary>

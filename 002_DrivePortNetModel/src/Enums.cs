@@ -32,8 +32,8 @@ namespace DrivePortNetModel
         /// <summary>
         /// Declared out of numeric order, but the values themselves stay unique.
         /// </summary>
-        MS_LOAD_SENSOR_COUNT = 0x8008, // 32792
-        MS_LOAD_SENSOR_DESC = 0x8009, // 32793
+        MS_LOAD_SENSOR_COUNT = 0x8018, // 32792
+        MS_LOAD_SENSOR_DESC = 0x8019, // 32793
     }
 
     /// <summary>

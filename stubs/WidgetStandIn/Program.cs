@@ -16,7 +16,7 @@ for (int i = 0; i < drivePortCount; i++)
 {
     devices.Add(new DrivePortDevice(0x100 + i + 1, $"DrivePort {i + 1}", 1 + 10 * i));
 }
-devices.Add(new RdmDevice(0x7A70, 0x01, "Dimmer", "Other maker dimmer"));
+devices.Add(new RdmDevice(0x7A70, 0x80000001, "Dimmer", "Other maker dimmer"));
 new Widget(devices, Console.OpenStandardInput(), Console.OpenStandardOutput()).Run();
 
 /// <summary>The widget: takes request frames (7E label lenLSB lenMSB data E7) and answers them.</summary>

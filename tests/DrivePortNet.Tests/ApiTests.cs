@@ -136,4 +136,34 @@ namespace DrivePortNet.Tests
             Assert.Contains("<html>", await http.GetStringAsync("/"));
         }
     }
+
+    /// <summary>The PINs are the settings' ones, with a server of its own.</summary>
+    public class SettingsTests
+    {
+        [Fact]
+        public async Task MasterAndEmergencyPinsComeFromTheSettings()
+        {
+            Environment.SetEnvironmentVariable("MasterAccessPin", "2468");
+            Environment.SetEnvironmentVariable("EmergencyModePin", "1357");
+            try
+            {
+                using var server = new Server();
+                using var client = await server.Connect();
+                await client.Send("masterAccess", new { type = "request", pin = "1234" });
+                await client.Receive(m => m["masterAnswer"]?.Value<bool>("isMaster") == false);
+                await client.Send("masterAccess", new { type = "request", pin = "2468" });
+                await client.Receive(m => m["masterAnswer"]?.Value<bool>("isMaster") == true);
+
+                await client.Send("requestEmergencyMode", new { pin = "1234" });
+                Assert.Equal("Wrong pin", (await client.Receive("hint"))["hint"].Value<string>("title"));
+                await client.Send("requestEmergencyMode", new { pin = "1357" });
+                await client.WaitForSnapshot(s => s["systemState"].Value<bool>("emergencyModeActive"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MasterAccessPin", null);
+                Environment.SetEnvironmentVariable("EmergencyModePin", null);
+            }
+        }
+    }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using DrivePortNetService.Services;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -62,6 +64,17 @@ namespace DrivePortNet.Tests
             Assert.All(ports, p => Assert.True(p.Value<int>("motorVelocityDown") > 0 && p.Value<int>("motorVelocityUp") > 0));
             var snapshot = await master.WaitForSnapshot(_ => true);
             Assert.Equal(3, snapshot["drivePorts"].Values().Select(d => d["driveState"].Value<int>("dmxStartAddress")).Distinct().Count());
+        }
+
+        [Fact]
+        public async Task DrivePortsTakenBeforeARediscoveryStayReadable()
+        {
+            using var master = await _server.ConnectAsMaster();
+            await DriveIds(master);
+            using var taken = _server.Services.GetRequiredService<DrivePortService>().DrivePorts.GetEnumerator();
+            Assert.True(taken.MoveNext());
+            await Discover(master);
+            Assert.True(taken.MoveNext());
         }
 
         [Theory]
@@ -162,6 +175,9 @@ namespace DrivePortNet.Tests
                 await master.Send("drivePortGroupChange", new { id, gid });
             }
 
+            await master.Send("groupNewTargetPositionPreset", new { gid, presetName = "Show" });
+            await master.Receive("list");
+            // Saved again under the same name, the preset replaces the first.
             await master.Send("groupNewTargetPositionPreset", new { gid, presetName = "Show" });
             var targets = (await master.Receive("list"))["list"].Single()["Targets"];
             Assert.Equal(ids, targets.Select(t => t["DrivePortId"].Value<string>("AlternativeUid")).OrderBy(i => i));

@@ -42,6 +42,8 @@ namespace DrivePortNet.Tests
 
         public System.Net.Http.HttpClient Http() => _factory.CreateClient();
 
+        public IServiceProvider Services => _factory.Services;
+
         public async Task<Client> Connect()
         {
             var socket = await _factory.Server.CreateWebSocketClient()

@@ -33,8 +33,8 @@ namespace DrivePortNet.Websocket.Handler
 
         public override object CreateAnswer(JObject data, string sender)
         {
-            // The name is not checked against existing presets. A duplicate makes the later Single
-            // lookup in the set and reset handlers throw for that name.
+            // A preset saved under a name the group already has replaces that preset, so the Single
+            // lookups in the set, reset and delete handlers find one.
             var presetName = data.Value<string>("presetName");
             // Guid.Parse throws on a missing or malformed "gid" before anything is changed.
             var groupId = Guid.Parse(data.Value<string>("gid"));
@@ -54,6 +54,7 @@ namespace DrivePortNet.Websocket.Handler
             // Single throws if the id matches no group. The preset is built first but is only
             // stored after this lookup succeeds.
             var group = _drivePortService.Groups.Single(g => g.Id == groupId);
+            group.TargetPositionPresets.RemoveAll(ps => ps.Name == presetName);
             group.TargetPositionPresets.Add(newPreset);
             // The whole preset list goes to all clients so they can replace their copy.
             return group.TargetPositionPresets;

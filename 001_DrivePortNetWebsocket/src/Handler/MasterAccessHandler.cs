@@ -4,6 +4,7 @@ using DrivePortNetModel;
 
 using DrivePortNetService.Services;
 
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 using Newtonsoft.Json;
@@ -15,6 +16,7 @@ namespace DrivePortNet.Websocket.Handler
     {
         private readonly DrivePortMasterAccessManager _drivePortMasterAccessManager;
         private readonly ConnectionManager _connectionManager;
+        private readonly IConfiguration _configuration;
         private readonly ILogger<MasterAccessHandler> _logger;
 
         protected override bool MasterAccessRequired => false;
@@ -23,10 +25,12 @@ namespace DrivePortNet.Websocket.Handler
         public MasterAccessHandler(
             DrivePortMasterAccessManager drivePortMasterAccessManager,
             ConnectionManager connectionManager,
+            IConfiguration configuration,
             ILogger<MasterAccessHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortMasterAccessManager = drivePortMasterAccessManager;
             _connectionManager = connectionManager;
+            _configuration = configuration;
             _logger = logger;
         }
 
@@ -41,7 +45,7 @@ namespace DrivePortNet.Websocket.Handler
             WebSocketHandler webSocketHandler)
         {
             dynamic message = data;
-            if (message.type == "request" && message.pin == "1234")
+            if (message.type == "request" && message.pin == _configuration.GetValue<string>("MasterAccessPin"))
             {
                 if (_drivePortMasterAccessManager.MasterSession == null)
                 {

@@ -11,13 +11,15 @@ namespace DrivePortNet.Websocket.Handler
     public class ProjectLoadHandler : WebSocketEventHandlerBase
     {
         private readonly DrivePortProjectService _drivePortProjectService;
+        private readonly DrivePortWsHandler _drivePortWsHandler;
 
         protected override bool MasterAccessRequired => false;
         protected override bool SendAnswerToAll => true;
 
-        public ProjectLoadHandler(DrivePortProjectService drivePortProjectService, DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<ProjectLoadHandler> logger) : base(drivePortMasterAccessManager, logger)
+        public ProjectLoadHandler(DrivePortProjectService drivePortProjectService, DrivePortWsHandler drivePortWsHandler, DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<ProjectLoadHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortProjectService = drivePortProjectService;
+            _drivePortWsHandler = drivePortWsHandler;
         }
 
         public override object CreateAnswer(JObject data, string sender)
@@ -26,9 +28,9 @@ namespace DrivePortNet.Websocket.Handler
             var isAvailable = fileName != null
                 && _drivePortProjectService.ListAvailableProjects().Any(p => p.FileName == fileName);
             _drivePortProjectService.CreateProjectSnapshot();
-            if (isAvailable)
+            if (isAvailable && !_drivePortProjectService.TryLoadProject(fileName, out var errorMessage))
             {
-                _drivePortProjectService.TryLoadProject(fileName, out var errorMessage);
+                _drivePortWsHandler.SendHint(sender, "Project not loaded", errorMessage, "warning", "").Wait();
             }
             _drivePortProjectService.CreateProjectSnapshot();
 

@@ -1,4 +1,5 @@
 using DrivePortNetService.Services;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
@@ -8,15 +9,17 @@ namespace DrivePortNet.Websocket.Handler
     {
         private readonly SystemStateService _systemStateService;
         private readonly DrivePortWsHandler _drivePortWsHandler;
+        private readonly IConfiguration _configuration;
         private readonly ILogger<RequestEmergencyModeHandler> _logger;
 
         public RequestEmergencyModeHandler(SystemStateService systemStateService,
-            DrivePortWsHandler drivePortWsHandler,
+            DrivePortWsHandler drivePortWsHandler, IConfiguration configuration,
             DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<RequestEmergencyModeHandler> logger)
             : base(drivePortMasterAccessManager, logger)
         {
             _systemStateService = systemStateService;
             _drivePortWsHandler = drivePortWsHandler;
+            _configuration = configuration;
             _logger = logger;
         }
 
@@ -28,7 +31,7 @@ namespace DrivePortNet.Websocket.Handler
         {
             var pin = data.Value<string>("pin");
 
-            if (pin == "1234")
+            if (pin == _configuration.GetValue<string>("EmergencyModePin"))
             {
                 _systemStateService.EnterEmergencyMode();
             }

@@ -78,7 +78,7 @@ namespace DrivePortNetService.BackgroundServices
                             catch (Exception e)
                             {
                                 _logger.LogError("Error while in normal state: " + e.Message);
-                                // Any failure in normal operation drops to Error, which
+                                // Any failure in normal operation drops to ERROR_WIDGET_CONNECTION, which
                                 // re-initializes the hardware on the next pass.
                                 Shutdown();
                                 _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.ERROR_WIDGET_CONNECTION;
@@ -88,7 +88,7 @@ namespace DrivePortNetService.BackgroundServices
                             try
                             {
                                 _logger.LogInformation($"State is: {_systemStateService.HwCommunicationWorkerState} - initializing");
-                                // Unlike the Initialized case, there is no delay after a
+                                // Unlike the UNINITIALIZED case, there is no delay after a
                                 // successful recovery.
                                 Initialize();
                                 _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.STARTED;

@@ -33,7 +33,7 @@ namespace DrivePortNetService.Services
             {
                 lock (_serviceLock)
                 {
-                    return _drivePorts.AsReadOnly();
+                    return _drivePorts.ToList().AsReadOnly();
                 }
             }
         }
@@ -44,7 +44,7 @@ namespace DrivePortNetService.Services
             {
                 lock (_serviceLock)
                 {
-                    return _groups.AsReadOnly();
+                    return _groups.ToList().AsReadOnly();
                 }
             }
         }

@@ -14,6 +14,7 @@ namespace DrivePortNetService.Services
         private readonly IConfiguration _configuration;
         private Timer _emergencyTimer;
         private int _emergencySecondsLeft;
+        private readonly object _emergencyLock = new object();
 
         public bool GlobalDmxSwitch { get; set; }
 
@@ -38,13 +39,16 @@ namespace DrivePortNetService.Services
             // 120 ticks and the next tick stops the timer.
             _emergencyTimer.Elapsed += (sender, args) =>
             {
-                if (_emergencySecondsLeft > 0)
+                lock (_emergencyLock)
                 {
-                    _emergencySecondsLeft--;
-                }
-                else
-                {
-                    _emergencyTimer.Stop();
+                    if (_emergencySecondsLeft > 0)
+                    {
+                        _emergencySecondsLeft--;
+                    }
+                    else
+                    {
+                        _emergencyTimer.Stop();
+                    }
                 }
             };
         }
@@ -52,14 +56,20 @@ namespace DrivePortNetService.Services
         public void EnterEmergencyMode()
         {
             // Re-entering while active restarts the countdown at a full 120 seconds.
-            _emergencySecondsLeft = 120;
-            _emergencyTimer.Start();
+            lock (_emergencyLock)
+            {
+                _emergencySecondsLeft = 120;
+                _emergencyTimer.Start();
+            }
         }
 
         public void LeaveEmergencyMode()
         {
-            _emergencyTimer.Stop();
-            _emergencySecondsLeft = 0;
+            lock (_emergencyLock)
+            {
+                _emergencyTimer.Stop();
+                _emergencySecondsLeft = 0;
+            }
         }
     }
 }

@@ -138,7 +138,7 @@ namespace SerialDmxDriver.DmxUsbPro
         }
 
         /// <summary>
-        /// Reads the given number of bytes from the port, retrying on timeout.
+        /// Reads the given number of bytes from the port; a timeout ends the read short.
         /// </summary>
         /// <param name="buffer">Buffer to be written to</param>
         /// <param name="length">Number of bytes to read</param>
@@ -155,6 +155,7 @@ namespace SerialDmxDriver.DmxUsbPro
                 catch (TimeoutException)
                 {
                     _logger.LogError($"Timeout during serial read. Already read {read} from {length} bytes.");
+                    break;
                 }
             }
 

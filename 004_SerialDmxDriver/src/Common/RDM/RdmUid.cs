@@ -39,7 +39,7 @@ namespace SerialDmxDriver.Common.RDM
 
         /// <summary>
         /// Packs the id into 48 bits. For example, 1234:00000001 gives 0x123400000001. DeviceId is
-        /// masked so a negative value from FromLong does not spill into the ESTA bits.
+        /// masked so a negative value does not spill into the ESTA bits.
         /// </summary>
         public long GetLong()
         {
@@ -110,13 +110,13 @@ namespace SerialDmxDriver.Common.RDM
         }
 
         /// <summary>
-        /// Reverses GetLong. ESTA comes from the upper 32 bits and the device id from the lower 32
-        /// through an int cast, so device ids of 0x80000000 and up arrive negative.
+        /// Reverses GetLong. ESTA comes from the upper 32 bits and the device id from the lower 32,
+        /// so device ids of 0x80000000 and up stay positive.
         /// </summary>
         public static RdmUid FromLong(long value)
         {
             int estaId = (int)(value >> 32);
-            int devId = (int)(value);
+            long devId = value & 0xFFFFFFFF;
             var uid = new RdmUid()
             {
                 DeviceId = devId,
@@ -136,7 +136,7 @@ namespace SerialDmxDriver.Common.RDM
                 throw new System.ArgumentException(string.Format("Not a UD! Expected 6 bytes but got {0}", bytes.Length));
             }
             long estaId = (bytes[0] << 8 | bytes[1]);
-            long deviceId = (bytes[2] << 24) | (bytes[3] << 16) | (bytes[4] << 8) | (bytes[5]);
+            long deviceId = ((long)bytes[2] << 24) | (bytes[3] << 16) | (bytes[4] << 8) | (bytes[5]);
             var uid = new RdmUid()
             {
                 DeviceId = deviceId,

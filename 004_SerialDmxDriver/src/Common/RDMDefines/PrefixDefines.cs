@@ -16,15 +16,15 @@ namespace SerialDmxDriver.Common.RDMDefines
         PREFIX_ATTO = 0x08,
         PREFIX_ZEPTO = 0x09,
         PREFIX_YOCTO = 0x0A,
-        PREFIX_DECA = 0x0B,
-        PREFIX_HECTO = 0x0C,
-        PREFIX_KILO = 0x0D,
-        PREFIX_MEGA = 0x0E,
-        PREFIX_GIGA = 0x0F,
-        PREFIX_TERRA = 0x10,
-        PREFIX_PETA = 0x11,
-        PREFIX_EXA = 0x12,
-        PREFIX_ZETTA = 0x12,
-        PREFIX_YOTTA = 0x13
+        PREFIX_DECA = 0x11,
+        PREFIX_HECTO = 0x12,
+        PREFIX_KILO = 0x13,
+        PREFIX_MEGA = 0x14,
+        PREFIX_GIGA = 0x15,
+        PREFIX_TERRA = 0x16,
+        PREFIX_PETA = 0x17,
+        PREFIX_EXA = 0x18,
+        PREFIX_ZETTA = 0x19,
+        PREFIX_YOTTA = 0x1A
     }
 }

@@ -20,7 +20,7 @@ namespace SerialDmxDriver.Common.RDMDefines
         SENS_ACCELERATION = 0x0C,
         SENS_FORCE = 0x0D,
         SENS_ENERGY = 0x0E,
-        SENS_PRESSURE = 0x0E,
+        SENS_PRESSURE = 0x0F,
         SENS_TIME = 0x10,
         SENS_ANGLE = 0x11,
         SENS_POSITION_X = 0x12,
