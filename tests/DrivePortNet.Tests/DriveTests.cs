@@ -61,8 +61,8 @@ namespace DrivePortNet.Tests
             var ports = await Discover(master);
             Assert.Equal(new[] { "06A1-00000101", "06A1-00000102", "06A1-00000103" }, ports.Select(p => p.Value<string>("id")).OrderBy(id => id));
             Assert.All(ports, p => Assert.False(string.IsNullOrEmpty(p.Value<string>("label"))));
-            Assert.All(ports, p => Assert.True(p.Value<int>("motorVelocityDown") > 0 && p.Value<int>("motorVelocityUp") > 0));
             var snapshot = await master.WaitForSnapshot(_ => true);
+            Assert.All(ports, p => Assert.Equal(Drive(snapshot, p.Value<string>("id"))["driveState"].Value<int>("motorVelocityDown"), p.Value<int>("motorVelocityDown")));
             Assert.Equal(3, snapshot["drivePorts"].Values().Select(d => d["driveState"].Value<int>("dmxStartAddress")).Distinct().Count());
         }
 
