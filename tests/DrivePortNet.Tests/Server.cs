@@ -81,7 +81,7 @@ namespace DrivePortNet.Tests
             var buffer = new byte[1 << 20];
             try
             {
-                while (_socket.State == WebSocketState.Open)
+                while (_socket.State is WebSocketState.Open or WebSocketState.CloseSent)
                 {
                     int count = 0;
                     WebSocketReceiveResult result;
