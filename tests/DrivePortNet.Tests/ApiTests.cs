@@ -24,7 +24,7 @@ namespace DrivePortNet.Tests
             Assert.Equal("driveport-light-theme-1", welcome["Welcome"].Value<string>("Theme"));
         }
 
-        private static Task MasterAnswer(Client client, bool isMaster) =>
+        internal static Task MasterAnswer(Client client, bool isMaster) =>
             client.Receive(m => m["masterAnswer"]?.Value<bool>("isMaster") == isMaster);
 
         [Fact]
@@ -150,9 +150,9 @@ namespace DrivePortNet.Tests
                 using var server = new Server();
                 using var client = await server.Connect();
                 await client.Send("masterAccess", new { type = "request", pin = "1234" });
-                await client.Receive(m => m["masterAnswer"]?.Value<bool>("isMaster") == false);
+                await ApiTests.MasterAnswer(client, false);
                 await client.Send("masterAccess", new { type = "request", pin = "2468" });
-                await client.Receive(m => m["masterAnswer"]?.Value<bool>("isMaster") == true);
+                await ApiTests.MasterAnswer(client, true);
 
                 await client.Send("requestEmergencyMode", new { pin = "1234" });
                 Assert.Equal("Wrong pin", (await client.Receive("hint"))["hint"].Value<string>("title"));

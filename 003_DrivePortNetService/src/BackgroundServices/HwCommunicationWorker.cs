@@ -78,8 +78,8 @@ namespace DrivePortNetService.BackgroundServices
                             catch (Exception e)
                             {
                                 _logger.LogError("Error while in normal state: " + e.Message);
-                                // Any failure in normal operation drops to ERROR_WIDGET_CONNECTION, which
-                                // re-initializes the hardware on the next pass.
+                                // Any failure in normal operation drops to ERROR_WIDGET_CONNECTION,
+                                // which re-initializes the hardware on the next pass.
                                 Shutdown();
                                 _systemStateService.HwCommunicationWorkerState = HwCommunicationWorkerState.ERROR_WIDGET_CONNECTION;
                             }
