@@ -214,8 +214,8 @@ namespace DrivePortNetModel
             MotorPowerUnitError = GetBitFlag(raw, DrivePortMsDataPackageOffsets.STATUS_MOTOR_POWER_UNIT_ERROR);
             // Raw 0 is HALT, 1 is UP and 2 is DOWN; the unused value 3 also falls back to HALT, so
             // a garbled value never reads as movement.
-            short MsMotorMovement = Get2BitValue(raw, DrivePortMsDataPackageOffsets.STATUS_MOTOR_MOVEMENT);
-            switch (MsMotorMovement)
+            short motorMovement = Get2BitValue(raw, DrivePortMsDataPackageOffsets.STATUS_MOTOR_MOVEMENT);
+            switch (motorMovement)
             {
                 case 0:
                     MotorMovement = DrivePortDirection.HALT;

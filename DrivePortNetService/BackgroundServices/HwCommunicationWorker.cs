@@ -12,8 +12,8 @@ using Tools;
 namespace DrivePortNetService.BackgroundServices
 {
     /// <summary>
-    /// State machine over the widget: Initialized and Error try to open the hardware, Normal polls
-    /// one device and sends one DMX frame per pass.
+    /// State machine over the widget: UNINITIALIZED and ERROR_WIDGET_CONNECTION try to open the
+    /// hardware, STARTED polls one device and sends one DMX frame per pass.
     /// </summary>
     public class HwCommunicationWorker : BackgroundService
     {
@@ -132,8 +132,8 @@ namespace DrivePortNetService.BackgroundServices
 
         private void DoWork(CancellationToken stoppingToken)
         {
-            // Devices are polled round-robin, one per pass; the last-device flag is not used here.
-            var controlledDrivePort = _drivePortService.NextDrivePort(out bool isLastDrivePort);
+            // Devices are polled round-robin, one per pass; the first-device flag is not used here.
+            var controlledDrivePort = _drivePortService.NextDrivePort(out bool isFirstDrivePort);
             try
             {
                 // With no device to poll, the pass still sends the DMX frame.

@@ -246,9 +246,9 @@ namespace DrivePortNetService.Services
                             // Position is measured by the length sensor when it is enabled,
                             // otherwise by the time-based estimate, so the target is compared
                             // against whichever source is active.
-                            int etiq0 = GetDrivePortEffectivePosition(drivePort);
+                            int effectivePosition = GetDrivePortEffectivePosition(drivePort);
                             int targetPosition = drivePort.TargetPosition.Value;
-                            int distance = targetPosition - etiq0;
+                            int distance = targetPosition - effectivePosition;
                             // Within the tolerance band the unit counts as arrived and is stopped.
                             // With the tolerance at 7, target 100 stops at any position from 94 to
                             // 106, so small jitter around the target does not start a move.
@@ -614,12 +614,12 @@ namespace DrivePortNetService.Services
                 // must also report the same motor movement.
                 if (!g.NonSimultaneousMovement)
                 {
-                    int dpStopCount = dps
+                    int dpDirectionCount = dps
                         .Select(d => d.SelectedDirection)
                         .Distinct()
                         .Count();
 
-                    if (dpStopCount > 1)
+                    if (dpDirectionCount > 1)
                     {
                         ReportGroupError(ref errors, GroupError.NON_SIMULTANEOUS_MOVEMENT);
                     }
@@ -630,12 +630,12 @@ namespace DrivePortNetService.Services
                     bool groupConfiguredForTargetPosition = dps.All(d => d.SelectedDirection == DrivePortDirection.TARGET);
                     if (!groupConfiguredForTargetPosition)
                     {
-                        dpStopCount = dps
+                        dpDirectionCount = dps
                             .Select(d => d.State.MotorMovement)
                             .Distinct()
                             .Count();
                     
-                        if (dpStopCount > 1)
+                        if (dpDirectionCount > 1)
                         {
                             ReportGroupError(ref errors, GroupError.NON_SIMULTANEOUS_MOVEMENT);
                         }

@@ -360,9 +360,9 @@ namespace SerialDmxDriver.DmxUsbPro
                     this._logger.LogInformation("Port " + portName + " opened successfully");
                     this.Send(EnttecRequestLabel.GET_WIDGET_PARAMETERS_REQUEST, new byte[2], false);
 
-                    byte[] x = this.Read();
-                    byte lsb = x[EnttecDefines.GET_WIDGET_PARAMETERS_REPLY_FIRMWARE_LSB];
-                    byte msb = x[EnttecDefines.GET_WIDGET_PARAMETERS_REPLY_FIRMWARE_MSB];
+                    byte[] reply = this.Read();
+                    byte lsb = reply[EnttecDefines.GET_WIDGET_PARAMETERS_REPLY_FIRMWARE_LSB];
+                    byte msb = reply[EnttecDefines.GET_WIDGET_PARAMETERS_REPLY_FIRMWARE_MSB];
 
                     // Only the two exact firmware versions are accepted. Any other reply leaves
                     // found false, and the port is closed in finally.

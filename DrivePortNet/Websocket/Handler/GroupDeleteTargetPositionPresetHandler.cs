@@ -13,7 +13,7 @@ namespace DrivePortNet.Websocket.Handler
         private readonly DrivePortService _drivePortService;
         private readonly SystemStateService _systemStateService;
         private readonly DrivePortWsHandler _drivePortWsHandler;
-        private readonly ILogger<GlobalsHandler> _logger;
+        private readonly ILogger<GroupDeleteTargetPositionPresetHandler> _logger;
 
         protected override bool MasterAccessRequired
         {
@@ -25,7 +25,7 @@ namespace DrivePortNet.Websocket.Handler
             get { return true; }
         }
 
-        public GroupDeleteTargetPositionPresetHandler(DrivePortService drivePortService, SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler, DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<GlobalsHandler> logger) : base(drivePortMasterAccessManager, logger)
+        public GroupDeleteTargetPositionPresetHandler(DrivePortService drivePortService, SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler, DrivePortMasterAccessManager drivePortMasterAccessManager, ILogger<GroupDeleteTargetPositionPresetHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortService = drivePortService;
             _systemStateService = systemStateService;

@@ -15,7 +15,7 @@ namespace DrivePortNet.Websocket.Handler
         private readonly DrivePortService _drivePortService;
         private readonly SystemStateService _systemStateService;
         private readonly DrivePortWsHandler _drivePortWsHandler;
-        private readonly ILogger<GlobalsHandler> _logger;
+        private readonly ILogger<GroupNewTargetPositionPresetHandler> _logger;
 
         protected override bool MasterAccessRequired => true;
         protected override bool SendAnswerToAll => true;
@@ -23,7 +23,7 @@ namespace DrivePortNet.Websocket.Handler
         public GroupNewTargetPositionPresetHandler(DrivePortService drivePortService,
             SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler,
             DrivePortMasterAccessManager drivePortMasterAccessManager,
-            ILogger<GlobalsHandler> logger) : base(drivePortMasterAccessManager, logger)
+            ILogger<GroupNewTargetPositionPresetHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortService = drivePortService;
             _systemStateService = systemStateService;

@@ -19,7 +19,7 @@ namespace DrivePortNet.Websocket.Handler
         private readonly SystemStateService _systemStateService;
         private readonly DrivePortWsHandler _drivePortWsHandler;
         private readonly IConfiguration _configuration;
-        private readonly ILogger<GlobalsHandler> _logger;
+        private readonly ILogger<GroupResetToTargetPositionPresetHandler> _logger;
 
         protected override bool MasterAccessRequired => true;
         protected override bool SendAnswerToAll => true;
@@ -29,7 +29,7 @@ namespace DrivePortNet.Websocket.Handler
             SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler,
             DrivePortMasterAccessManager drivePortMasterAccessManager,
             IConfiguration configuration,
-            ILogger<GlobalsHandler> logger) : base(drivePortMasterAccessManager, logger)
+            ILogger<GroupResetToTargetPositionPresetHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortService = drivePortService;
             _drivePortConfigUpdater = drivePortConfigUpdater;
@@ -47,13 +47,13 @@ namespace DrivePortNet.Websocket.Handler
             // than one preset shares the name.
             var group = _drivePortService.Groups.Single(g => g.Id == groupId);
             var preset = group.TargetPositionPresets.Single(ps => ps.Name == presetName);
-            var _drivePortsInGroup = _drivePortService.DrivePorts.Where(d => d.GroupId == groupId).ToList();
+            var drivePortsInGroup = _drivePortService.DrivePorts.Where(d => d.GroupId == groupId).ToList();
             var presetDrivePortIds = preset.Targets.Select(t => t.DrivePortId).ToList();
             // A drive that has left the group since the preset was saved aborts the whole request,
             // before any drive is touched. Drives that joined later are not in the preset and are
             // left alone.
             if (!presetDrivePortIds.All(drivePortId =>
-                _drivePortsInGroup.Any(d => d.Id.Id == drivePortId.Id)))
+                drivePortsInGroup.Any(d => d.Id.Id == drivePortId.Id)))
             {
                 throw new InvalidOperationException(
                     $"Not all drive ports in the preset '{presetName}' are part of the group with ID '{groupId}'.");

@@ -15,7 +15,7 @@ namespace DrivePortNet.Websocket.Handler
         private readonly DrivePortService _drivePortService;
         private readonly SystemStateService _systemStateService;
         private readonly DrivePortWsHandler _drivePortWsHandler;
-        private readonly ILogger<GlobalsHandler> _logger;
+        private readonly ILogger<GroupSetToTargetPositionPresetHandler> _logger;
 
         protected override bool MasterAccessRequired => true;
         protected override bool SendAnswerToAll => true;
@@ -23,7 +23,7 @@ namespace DrivePortNet.Websocket.Handler
         public GroupSetToTargetPositionPresetHandler(DrivePortService drivePortService,
             SystemStateService systemStateService, DrivePortWsHandler drivePortWsHandler,
             DrivePortMasterAccessManager drivePortMasterAccessManager,
-            ILogger<GlobalsHandler> logger) : base(drivePortMasterAccessManager, logger)
+            ILogger<GroupSetToTargetPositionPresetHandler> logger) : base(drivePortMasterAccessManager, logger)
         {
             _drivePortService = drivePortService;
             _systemStateService = systemStateService;
@@ -38,12 +38,12 @@ namespace DrivePortNet.Websocket.Handler
             // Single throws when the group or preset name is missing or duplicated.
             var group = _drivePortService.Groups.Single(g => g.Id == groupId);
             var preset = group.TargetPositionPresets.Single(ps => ps.Name == presetName);
-            var _drivePortsInGroup = _drivePortService.DrivePorts.Where(d => d.GroupId == groupId).ToList();
+            var drivePortsInGroup = _drivePortService.DrivePorts.Where(d => d.GroupId == groupId).ToList();
             var presetDrivePortIds = preset.Targets.Select(t => t.DrivePortId).ToList();
             // Every drive in the preset must still belong to the group, otherwise nothing is
             // changed. Drives added to the group after the preset was saved are not moved.
             if (!presetDrivePortIds.All(drivePortId =>
-                _drivePortsInGroup.Any(d => d.Id.Id == drivePortId.Id)))
+                drivePortsInGroup.Any(d => d.Id.Id == drivePortId.Id)))
             {
                 throw new InvalidOperationException(
                     $"Not all drive ports in the preset '{presetName}' are part of the group with ID '{groupId}'.");

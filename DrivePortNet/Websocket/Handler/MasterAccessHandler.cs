@@ -76,8 +76,8 @@ namespace DrivePortNet.Websocket.Handler
             }
 
             var wsh = (DrivePortWsHandler)webSocketHandler;
-            var keys = _connectionManager.GetAll();
-            foreach (var con in keys)
+            var connections = _connectionManager.GetAll();
+            foreach (var con in connections)
             {
                 if (_drivePortMasterAccessManager.IsMaster(con.Key))
                 {
