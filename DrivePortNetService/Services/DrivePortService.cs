@@ -540,7 +540,7 @@ namespace DrivePortNetService.Services
                 // Load range checks apply only when the load sensor mode is not off. When it is
                 // off, any earlier tension or compression errors are cleared, so stale load faults
                 // do not keep the unit unhealthy.
-                if (drivePort.State.ConfigurationLoadSensorMode > 0) // different than off
+                if (drivePort.State.ConfigurationLoadSensorMode > ConfigurationLoadSensorMode.FORCE_SENSOR_INACTIVE)
                 {
                     switch (drivePort.State.StatusRangeMonitoringLoad)
                     {

@@ -304,13 +304,13 @@ namespace SerialDmxDriver.DmxUsbPro
 
             // A timeout reply is turned into RdmTimeoutException. Any label other than a received
             // packet is treated as a protocol error.
-            if (readBytes[1] == EnttecReplyLabel.RDM_TIMEOUT_REPLY.Label)
+            if (readBytes[PACKAGE_LABEL_POS] == EnttecReplyLabel.RDM_TIMEOUT_REPLY.Label)
             {
                 throw new RdmTimeoutException("Received RDM_TIMEOUT_REPLY: " + readBytes.ToHexString());
             }
-            else if (readBytes[1] != EnttecReplyLabel.RECEIVED_DMX_PACKET.Label)
+            else if (readBytes[PACKAGE_LABEL_POS] != EnttecReplyLabel.RECEIVED_DMX_PACKET.Label)
             {
-                throw new WidgetDataException($"Unexpected package label: {readBytes[1]}");
+                throw new WidgetDataException($"Unexpected package label: {readBytes[PACKAGE_LABEL_POS]}");
             }
 
             return RdmPackageParser.CreateRdmAnswer(readBytes, PACKAGE_EXTRA_DATA);
