@@ -39,8 +39,7 @@ namespace DrivePortNetService.Services
         {
             var response = _hwCommunicatorService.RdmGet(dp.Id, DrivePortParameterId.MS_DRIVE_PORT_DATA.ToInt(), new byte[0]);
             CheckResult(response);
-            var ms = new DrivePortMsData(response.ParameterData);
-            dp.State = ms;
+            dp.State = new DrivePortMsData(response.ParameterData);
         }
 
         /// <summary>

@@ -90,9 +90,8 @@ namespace DrivePortNetService.Services
                     {
                         // Each discovery produces fresh Guids, so repeated scans give new ids for
                         // the same physical device.
-                        var drivePortId = new DrivePortId(Guid.NewGuid(), rdmUid.ToString(), rdmUid.ToAlternativeString(),
-                                                       rdmUid.DeviceId, rdmUid.EstaId);
-                        return drivePortId;
+                        return new DrivePortId(Guid.NewGuid(), rdmUid.ToString(), rdmUid.ToAlternativeString(),
+                                               rdmUid.DeviceId, rdmUid.EstaId);
                     })
                  .ToList();
             }

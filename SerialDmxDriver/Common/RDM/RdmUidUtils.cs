@@ -31,12 +31,10 @@ namespace SerialDmxDriver.Common.RDM
         {
             long lo = tuple.LowUid.GetLong();
             long hi = tuple.HighUid.GetLong();
-            long nLo = lo;
-            long nHi = GetMiddle(lo, hi);
             return new RdmUidTuple
             {
-                LowUid = RdmUid.FromLong(nLo),
-                HighUid = RdmUid.FromLong(nHi)
+                LowUid = RdmUid.FromLong(lo),
+                HighUid = RdmUid.FromLong(GetMiddle(lo, hi))
             };
         }
 
@@ -48,12 +46,10 @@ namespace SerialDmxDriver.Common.RDM
         {
             long lo = tuple.LowUid.GetLong();
             long hi = tuple.HighUid.GetLong();
-            long nLo = GetMiddle(lo, hi) + 1;
-            long nHi = hi;
             return new RdmUidTuple
             {
-                LowUid = RdmUid.FromLong(nLo),
-                HighUid = RdmUid.FromLong(nHi)
+                LowUid = RdmUid.FromLong(GetMiddle(lo, hi) + 1),
+                HighUid = RdmUid.FromLong(hi)
             };
         }
 
